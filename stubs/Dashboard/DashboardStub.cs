@@ -146,9 +146,9 @@ public static class DashboardStub
 
         servers.MapPost("", (Server server, Stores stores) =>
         {
-            if (string.IsNullOrWhiteSpace(server.MachineName))
+            if (refused(server) is { } refusal)
             {
-                return Results.BadRequest("MachineName is required");
+                return refusal;
             }
 
             if (string.IsNullOrWhiteSpace(server.ServerId))
@@ -161,9 +161,9 @@ public static class DashboardStub
         });
         servers.MapPut("", (Server server, Stores stores) =>
         {
-            if (string.IsNullOrWhiteSpace(server.MachineName))
+            if (refused(server) is { } refusal)
             {
-                return Results.BadRequest("MachineName is required");
+                return refusal;
             }
 
             if (!stores.Servers.ContainsKey(server.ServerId))
@@ -182,6 +182,12 @@ public static class DashboardStub
             stores.Servers.Values.Where(server => same(environmentId, server.EnvironmentId)).ToList());
         servers.MapGet("ByServerGroup/{serverGroupId?}", (string? serverGroupId, Stores stores) =>
             stores.Servers.Values.Where(server => same(serverGroupId, server.ServerGroupId)).ToList());
+    }
+
+    /// <returns>The 400 for a server without a machine name, or <see langword="null"/> when it may be stored.</returns>
+    private static IResult? refused(Server server)
+    {
+        return string.IsNullOrWhiteSpace(server.MachineName) ? Results.BadRequest("MachineName is required") : null;
     }
 
     private static Notification add(Stores stores, AddRequest request)
