@@ -167,7 +167,7 @@ public class MonitorClientConnection : IClientConnection, IDisposable
     }
 
     /// <inheritdoc/>
-    public async Task<bool> WatchReport( Guid watchId, DateTime reportTime, string resultResult, CancellationToken cancellationToken = default )
+    public async Task<bool> WatchReport( Guid watchId, DateTime reportTime, string result, CancellationToken cancellationToken = default )
     {
         try
         {
@@ -175,7 +175,7 @@ public class MonitorClientConnection : IClientConnection, IDisposable
             {
                 WatchId = watchId,
                 ReportTime = reportTime,
-                Result = resultResult
+                Result = result
             };
             return await _watchReportApi.ReportAsync( request, cancellationToken ).ConfigureAwait( false );
         }

@@ -52,6 +52,6 @@ public class NoMonitor : IClientConnection
         CancellationToken cancellationToken = default ) =>
         Task.FromResult( 0 );
 
-    public Task<bool> WatchReport( Guid watchId, DateTime reportTime, string resultResult, CancellationToken cancellationToken = default ) =>
+    public Task<bool> WatchReport( Guid watchId, DateTime reportTime, string result, CancellationToken cancellationToken = default ) =>
         Task.FromResult( true );
 }

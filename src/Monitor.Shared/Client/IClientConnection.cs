@@ -50,7 +50,7 @@ public interface IClientConnection
 
     /// <summary>Reports the result of a watch the Dashboard keeps.</summary>
     /// <returns><see langword="true"/> when the Dashboard took it; <see langword="false"/> for an unknown watch or a failed call.</returns>
-    Task<bool> WatchReport(Guid watchId, DateTime reportTime, string resultResult, CancellationToken cancellationToken = default);
+    Task<bool> WatchReport(Guid watchId, DateTime reportTime, string result, CancellationToken cancellationToken = default);
 
     /// <summary>Sets this system's status.</summary>
     /// <returns><see langword="true"/> when it was sent; <see langword="false"/> when it failed, which is logged.</returns>
