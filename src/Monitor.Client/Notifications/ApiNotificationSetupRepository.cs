@@ -69,8 +69,6 @@ internal class ApiNotificationSetupRepository : INotificationSetupRepository
 
     private static string segment(string part)
     {
-        bool valid = !string.IsNullOrWhiteSpace(part);
-
-        return valid ? Uri.EscapeDataString(part) : "-";
+        return !string.IsNullOrWhiteSpace(part) ? Uri.EscapeDataString(part) : "-";
     }
 }

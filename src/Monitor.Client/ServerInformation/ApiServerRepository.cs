@@ -45,7 +45,7 @@ internal class ApiServerRepository : IServerRepository
         var response = await ApiRequest.CallAsync(httpClient, HttpMethod.Post, "", server,
             HttpStatusCode.BadRequest);
 
-        await valid(response);
+        await ensureValid(response);
     }
 
     public async Task UpdateAsync(Server server)
@@ -53,7 +53,7 @@ internal class ApiServerRepository : IServerRepository
         var response = await ApiRequest.CallAsync(httpClient, HttpMethod.Put, "", server,
             HttpStatusCode.BadRequest);
 
-        await valid(response);
+        await ensureValid(response);
     }
 
     public async Task DeleteAsync(string serverId)
@@ -73,12 +73,10 @@ internal class ApiServerRepository : IServerRepository
 
     private static string grouped(string endpoint, string id)
     {
-        bool valid = !string.IsNullOrWhiteSpace(id);
-
-        return valid ? $"{endpoint}/{Uri.EscapeDataString(id)}" : endpoint;
+        return !string.IsNullOrWhiteSpace(id) ? $"{endpoint}/{Uri.EscapeDataString(id)}" : endpoint;
     }
 
-    private static async Task valid(HttpResponseMessage response)
+    private static async Task ensureValid(HttpResponseMessage response)
     {
         if (response.StatusCode != HttpStatusCode.BadRequest)
         {
