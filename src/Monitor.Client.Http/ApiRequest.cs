@@ -10,8 +10,8 @@ using System.Threading.Tasks;
 namespace Monitor.Client;
 
 /// <summary>
-/// The art of making one request to a Dashboard endpoint, reading its answer and
-/// turning every failure into a single readable <see cref="MonitorApiException"/>.
+/// Makes one request to a Dashboard endpoint, reads its answer and turns every failure into a
+/// single readable <see cref="MonitorApiException"/>.
 /// </summary>
 /// <remarks>
 /// Relative addresses are resolved against the client's base address, and an error response is read
