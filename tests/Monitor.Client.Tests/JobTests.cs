@@ -9,7 +9,7 @@ using CurrentStatus = Monitor.Shared.SystemStatuses.CurrentStatus;
 
 namespace Monitor.Client.Tests;
 
-/// <summary>One test a job (J1 to J14), through the library as an application or the Dashboard's own callers use it.</summary>
+/// <summary>One test a job, through the library as an application or the Dashboard's own callers use it.</summary>
 [Collection("Dashboard")]
 public class JobTests(DashboardFixture dashboard)
 {
@@ -26,21 +26,21 @@ public class JobTests(DashboardFixture dashboard)
     }
 
     [Fact]
-    public async Task J1_NotifyStoresTheNotification()
+    public async Task NotifyStoresTheNotification()
     {
-        MonitorClient.Instance = connect("J1");
+        MonitorClient.Instance = connect("Notify");
 
         Assert.True(await MonitorClient.NotifyAsync("Disk almost full", 91, 2, "Disk", "Backup"));
 
-        var stored = Assert.Single((await notifications().GetNotificationsAsync("J1"))!);
+        var stored = Assert.Single((await notifications().GetNotificationsAsync("Notify"))!);
         Assert.Equal(("Tests", "Backup", "Disk almost full", "91", "Disk", (int?)2),
             (stored.ApplicationName, stored.ProcessName, stored.NotificationMessage, stored.Value, stored.Category, stored.Priority));
     }
 
     [Fact]
-    public async Task J2_SetStatusIsSent()
+    public async Task SetStatusIsSent()
     {
-        MonitorClient.Instance = connect("J2");
+        MonitorClient.Instance = connect("Status");
 
         Assert.True(await MonitorClient.SetStatusAsync(CurrentStatus.Starting, "starting"));
         Assert.True(await MonitorClient.SetStatusSuccessAsync(CurrentStatus.Running));
@@ -48,19 +48,19 @@ public class JobTests(DashboardFixture dashboard)
     }
 
     [Fact]
-    public async Task J3_EnsureSystemExistsIsSent()
+    public async Task EnsureSystemExistsIsSent()
     {
-        MonitorClient.Instance = connect("J3");
+        MonitorClient.Instance = connect("Ensure");
 
         Assert.True(await MonitorClient.EnsureSystemExistsAsync());
     }
 
     [Fact]
-    public async Task J4_HandleNotificationGivesItsIdOnceAndLogsTheRefusal()
+    public async Task HandleNotificationGivesItsIdOnceAndLogsTheRefusal()
     {
-        var client = connect("J4");
+        var client = connect("Handle once");
         await client.NotifyAsync("Queue is slow");
-        var id = Assert.Single((await notifications().GetNotificationsAsync("J4"))!).NotificationID;
+        var id = Assert.Single((await notifications().GetNotificationsAsync("Handle once"))!).NotificationID;
 
         Assert.Equal(id, await client.HandleNotificationAsync(id, "restarted", "tester"));
         Assert.Equal(0, await client.HandleNotificationAsync(id, "again", "tester"));
@@ -72,36 +72,36 @@ public class JobTests(DashboardFixture dashboard)
     }
 
     [Fact]
-    public async Task J5_HandleOwnNotificationsHandlesThoseThatMatch()
+    public async Task HandleOwnNotificationsHandlesThoseThatMatch()
     {
-        MonitorClient.Instance = connect("J5");
+        MonitorClient.Instance = connect("Handle own");
         await MonitorClient.NotifyAsync("Disk almost full", 91);
         await MonitorClient.NotifyAsync("Disk almost full", 95);
         await MonitorClient.NotifyAsync("Queue is slow");
 
         Assert.Equal(1, await MonitorClient.HandleOwnNotificationsAsync("Disk almost full", "cleaned", "tester", 95));
 
-        var unhandled = (await notifications().GetNotificationsAsync("J5"))!.Where(n => !n.Handled);
+        var unhandled = (await notifications().GetNotificationsAsync("Handle own"))!.Where(n => !n.Handled);
         Assert.Equal(["91", null], unhandled.Select(n => n.Value));
     }
 
     [Fact]
-    public async Task J6_HandleAllNotificationsForSystemHandlesOnlyThatSystem()
+    public async Task HandleAllNotificationsForSystemHandlesOnlyThatSystem()
     {
-        var client = connect("J6");
+        var client = connect("Handle all");
         await client.NotifyAsync("One");
         await client.NotifyAsync("Two");
-        await connect("J6 other").NotifyAsync("Three");
+        await connect("Handle all other").NotifyAsync("Three");
 
         Assert.Equal(2, await client.HandleAllNotificationsForSystemAsync("closing", "tester"));
 
-        Assert.False(Assert.Single((await notifications().GetNotificationsAsync("J6 other"))!).Handled);
+        Assert.False(Assert.Single((await notifications().GetNotificationsAsync("Handle all other"))!).Handled);
     }
 
     [Fact]
-    public async Task J7_WatchReportIsTakenForAKnownWatchOnly()
+    public async Task WatchReportIsTakenForAKnownWatchOnly()
     {
-        var client = connect("J7");
+        var client = connect("Watch");
 
         Assert.True(await client.WatchReport(DashboardFixture.Watch, DateTime.UtcNow, "OK"));
         Assert.False(await client.WatchReport(Guid.NewGuid(), DateTime.UtcNow, "OK"));
@@ -112,18 +112,18 @@ public class JobTests(DashboardFixture dashboard)
     }
 
     [Fact]
-    public async Task J8_ForSystemReportsForTheOtherSystem()
+    public async Task ForSystemReportsForTheOtherSystem()
     {
-        MonitorClient.Instance = connect("J8");
+        MonitorClient.Instance = connect("For system");
 
-        Assert.True(await MonitorClient.ForSystem("J8 other").NotifyAsync("Backup missed"));
+        Assert.True(await MonitorClient.ForSystem("For system other").NotifyAsync("Backup missed"));
 
-        Assert.Equal("Tests", Assert.Single((await notifications().GetNotificationsAsync("J8 other"))!).ApplicationName);
-        Assert.Empty((await notifications().GetNotificationsAsync("J8"))!);
+        Assert.Equal("Tests", Assert.Single((await notifications().GetNotificationsAsync("For system other"))!).ApplicationName);
+        Assert.Empty((await notifications().GetNotificationsAsync("For system"))!);
     }
 
     [Fact]
-    public async Task J9_RunsWithoutADashboardOnlyWhenToldTo()
+    public async Task RunsWithoutADashboardOnlyWhenToldTo()
     {
         MonitorClient.Instance = NoMonitor.Client;
         Assert.True(await MonitorClient.NotifyAsync("Nobody hears this"));
@@ -138,12 +138,12 @@ public class JobTests(DashboardFixture dashboard)
     }
 
     [Fact]
-    public async Task J10_AnUnreachableDashboardGivesFalseAndLogsWhichCallFailed()
+    public async Task AnUnreachableDashboardGivesFalseAndLogsWhichCallFailed()
     {
         // A port that is bound but not listened on refuses the connection.
         using var socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
         socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-        var client = new MonitorClientConnection(new ClientKeyApiConnection($"http://{socket.LocalEndPoint}", "test-key"), "Tests", "J10", logger);
+        var client = new MonitorClientConnection(new ClientKeyApiConnection($"http://{socket.LocalEndPoint}", "test-key"), "Tests", "Unreachable", logger);
 
         Assert.False(await client.NotifyAsync("Nobody hears this"));
 
@@ -154,33 +154,33 @@ public class JobTests(DashboardFixture dashboard)
     }
 
     [Fact]
-    public async Task J11_NotificationRepositoryAddsFindsAndHandles()
+    public async Task NotificationRepositoryAddsFindsAndHandles()
     {
-        using var repository = notifications("J11");
+        using var repository = notifications("Notifications");
 
-        var added = await repository.AddNotificationAsync(new AddRequest { ApplicationName = "Tests", SystemName = "J11", NotificationMessage = "One" });
-        await repository.AddNotificationSafeAsync(new AddRequest { ApplicationName = "Tests", SystemName = "J11 other", NotificationMessage = "Two" });
+        var added = await repository.AddNotificationAsync(new AddRequest { ApplicationName = "Tests", SystemName = "Notifications", NotificationMessage = "One" });
+        await repository.AddNotificationSafeAsync(new AddRequest { ApplicationName = "Tests", SystemName = "Notifications other", NotificationMessage = "Two" });
         Assert.Equal(2, await repository.GetNumberOfNotifications());
         Assert.Equal(2, (await repository.GetUnhandledNotificationsAsync())!.Count());
         Assert.Equal("One", (await repository.GetNotificationAsync(added!.NotificationID))!.NotificationMessage);
 
         var handled = await repository.HandleNotificationAsync(new HandleRequest { NotificationID = added.NotificationID, HandledBy = "tester" });
         Assert.True(handled!.Handled);
-        var other = Assert.Single((await repository.GetNotificationsAsync("J11 other"))!);
+        var other = Assert.Single((await repository.GetNotificationsAsync("Notifications other"))!);
         await repository.HandleNotificationSafeAsync(new HandleRequest { NotificationID = other.NotificationID });
         Assert.Equal(0, await repository.GetNumberOfNotifications());
     }
 
     [Fact]
-    public async Task J12_NotificationSetupRepositoryResolvesTheMostSpecificScope()
+    public async Task NotificationSetupRepositoryResolvesTheMostSpecificScope()
     {
-        var repository = new ApiNotificationSetupRepository(new BasicApiConnection(dashboard.Url, () => "J12"));
+        var repository = new ApiNotificationSetupRepository(new BasicApiConnection(dashboard.Url, () => "Scopes"));
         await repository.AddAsync(new NotificationSetup { Priority = 0 });
         await repository.AddAsync(new NotificationSetup { ApplicationName = "Tests", Priority = 1 });
 
-        Assert.Equal(1, (await repository.ResolveAsync("Tests", "J12", "Backup"))!.Priority);
-        Assert.Equal(0, (await repository.ResolveAsync("Other", "J12", "Backup"))!.Priority);
-        Assert.Null(await repository.GetAsync("Tests", "J12", ""));
+        Assert.Equal(1, (await repository.ResolveAsync("Tests", "Scopes", "Backup"))!.Priority);
+        Assert.Equal(0, (await repository.ResolveAsync("Other", "Scopes", "Backup"))!.Priority);
+        Assert.Null(await repository.GetAsync("Tests", "Scopes", ""));
 
         var updated = await repository.UpdateAsync(new NotificationSetup { ApplicationName = "Tests", Priority = 3 });
         Assert.Equal(3, updated!.Priority);
@@ -191,9 +191,9 @@ public class JobTests(DashboardFixture dashboard)
     }
 
     [Fact]
-    public async Task J13_ServerRepositoryKeepsServersByIdNameAndGroup()
+    public async Task ServerRepositoryKeepsServersByIdNameAndGroup()
     {
-        var repository = new ApiServerRepository(new BasicApiConnection(dashboard.Url, () => "J13"));
+        var repository = new ApiServerRepository(new BasicApiConnection(dashboard.Url, () => "Groups"));
         await repository.AddAsync(new Server { MachineName = "alpha", EnvironmentId = "prod" });
         await repository.AddAsync(new Server { ServerId = "b", MachineName = "beta", ServerGroupId = "web" });
 
@@ -211,7 +211,7 @@ public class JobTests(DashboardFixture dashboard)
     }
 
     [Fact]
-    public async Task J14_ConnectionsSendTheirKeyAndTenantHeaders()
+    public async Task ConnectionsSendTheirKeyAndTenantHeaders()
     {
         await using var listener = await Listener.StartAsync();
 
